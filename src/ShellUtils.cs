@@ -1,0 +1,18 @@
+using System;
+using System.Reflection;
+using Shell32;
+
+namespace pdfReducer
+{
+    static class ShellUtils
+    {
+        public static Shell32.Folder GetShell32Folder(string folderPath)
+        {
+            Type shellAppType = Type.GetTypeFromProgID("Shell.Application");
+
+            Object shell = Activator.CreateInstance(shellAppType);
+            return (Shell32.Folder)shellAppType.InvokeMember("NameSpace",
+                BindingFlags.InvokeMethod, null, shell, new object[] { folderPath });
+        }
+    }
+}
