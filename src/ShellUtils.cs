@@ -8,7 +8,7 @@ namespace pdfReducer
     {
         public static Shell32.Folder GetShell32Folder(string folderPath)
         {
-            Type shellAppType = Type.GetTypeFromProgID("Shell.Application");
+            Type shellAppType = typeof(Shell32.Shell); // "Shell.Application": Mono has no ProgID lookup
 
             Object shell = Activator.CreateInstance(shellAppType);
             return (Shell32.Folder)shellAppType.InvokeMember("NameSpace",

@@ -12,6 +12,7 @@ namespace pdfReducer
     {
         // Statics
         private static readonly string TempFilePath = Path.GetTempPath() + Guid.NewGuid() + ".zip";
+        internal const string LastVersionUrl = "http://pdfreducer.ralverio.com/lastversion.txt";
 
         // Instance member
         private readonly string _tempDirPath = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(TempFilePath));
