@@ -30,7 +30,8 @@ namespace GdPicture12
 
         private static PdfItem Deref(PdfItem item)
         {
-            return item is PdfReference ? ((PdfReference)item).Value : item;
+            item = item is PdfReference ? ((PdfReference)item).Value : item;
+            return item is PdfNameObject ? new PdfName(((PdfNameObject)item).Value) : item; // e.g. "10 0 obj /DeviceRGB endobj"
         }
 
         // The open document (GenericError when none), or the current page (InvalidParameter when none).
