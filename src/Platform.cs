@@ -92,7 +92,7 @@ namespace pdfReducer
             }
             float ratioGain;
             if (numberOfPixel > JPX_HD_SCALE_MIN_PIX)
-              ratioGain = (float)Math.Sqrt(width * height / JPX_HD_SCALE_MIN_PIX);
+              ratioGain = (float)Math.Sqrt((double)numberOfPixel / JPX_HD_SCALE_MIN_PIX);
           else
             ratioGain = 1;
             return (int)Math.Min(Math.Max(1, (float)ratio * ratioGain),512);

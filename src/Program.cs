@@ -36,6 +36,7 @@ namespace pdfReducer
                 Application.EnableVisualStyles();
                 Application.Run(new frmMain());
             }
+            GC.KeepAlive(appMutex); // the named mutex lives as long as this instance
         }
     }
 }

@@ -324,7 +324,7 @@ namespace pdfReducer
                                         // below 100 pages this is 0 and every page is reported.
                                         int progress = pages / 100;
 
-                                        if (Configuration.enableColorDetection || Configuration.recompressImages || 
+                                        if (!isPDF || Configuration.enableMRC || Configuration.enableColorDetection || Configuration.recompressImages || 
                                             Configuration.downscaleImages || Configuration.removeAnnotations)
                                         {
                                             for (int p = 1; p <= pages; ++p)
@@ -499,6 +499,7 @@ namespace pdfReducer
                                                                             {
                                                                                 NotifyWarning("Can not detect color of image " + (m + 1).ToString().Trim() + "  on page " +
                                                                                               p.ToString().Trim() + " of document: " + path + ". Status: " + status2);
+                                                                                gdp.ReleaseGdPictureImage(image2);
                                                                                 break;
                                                                             }
                                                                         }
@@ -518,6 +519,8 @@ namespace pdfReducer
                                                                                 {
                                                                                     NotifyWarning("Can not obtain resolution of image " + (m + 1).ToString().Trim() + "  on page " +
                                                                                                   p.ToString().Trim() + " of document: " + path + ". Status: " + status2);
+                                                                                    if (image2 != 0)
+                                                                                        gdp.ReleaseGdPictureImage(image2);
                                                                                     break;
                                                                                 }
                                                                             }
@@ -547,6 +550,8 @@ namespace pdfReducer
                                                                                     {
                                                                                         NotifyWarning("Can not resize image " + (m + 1).ToString().Trim() + "  on page " +
                                                                                                       p.ToString().Trim() + " of document: " + path + ". Status: " + gdp.GetStat());
+                                                                                        if (isPDF)
+                                                                                            gdp.ReleaseGdPictureImage(image2);
                                                                                         break;
                                                                                     }
                                                                                 }
@@ -614,6 +619,7 @@ namespace pdfReducer
                                                                                         {
                                                                                             NotifyWarning("Can not crop image " + (m + 1).ToString().Trim() + "  on page " +
                                                                                                           p.ToString().Trim() + " of document: " + path + ". Status: " + gdpdf.GetStat());
+                                                                                            gdp.ReleaseGdPictureImage(image2);
                                                                                             break;
                                                                                         }
                                                                                     }
@@ -646,7 +652,10 @@ namespace pdfReducer
                                                                                             status2 = gdpdf.DeletePage(pages + 1);
 
                                                                                         if (status2 == GdPictureStatus.OK)
+                                                                                        {
+                                                                                            gdp.ReleaseGdPictureImage(image2);
                                                                                             continue;
+                                                                                        }
                                                                                         else
                                                                                         {
                                                                                             hasError = true;
@@ -661,6 +670,7 @@ namespace pdfReducer
                                                                                     // or not it succeeded, because the page has been
                                                                                     // replaced or left unchanged and its image indexes
                                                                                     // no longer hold.
+                                                                                    gdp.ReleaseGdPictureImage(image2);
                                                                                     break;
                                                                                 }
                                                                                 else if (isPDF)

@@ -63,7 +63,7 @@ namespace pdfReducer
             var client = new WebClient();
             client.DownloadProgressChanged += ShowDownloadProgress;
             client.DownloadFileCompleted += OnDownloadComplete;
-            client.DownloadFileAsync(new Uri("http://www.ralverio.com/download/pdfreducerfree.zip"), TempFilePath);
+            client.DownloadFileAsync(new Uri("https://www.ralverio.com/download/pdfreducerfree.zip"), TempFilePath);
         }
 
 

@@ -100,8 +100,10 @@ namespace pdfReducer.Tests
             Assert.True(File.Exists(Path.Combine(dst, "folder", "deep", "two.pdf")));
         }
 
-        [Fact]
-        public void ImagesToPdf_OnePageAFrame()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ImagesToPdf_OnePageAFrame(bool imageOptions)
         {
             string src = TestFiles.NewFolder(), dst = TestFiles.NewFolder();
             TestFiles.Tiff(Path.Combine(src, "scan.tif"), 3, 100, 150);
@@ -110,7 +112,10 @@ namespace pdfReducer.Tests
             for (int i = 0; i < names.Length; i++)
                 TestFiles.Bitmap(Path.Combine(src, names[i] + "." + names[i]), 200, 100, formats[i], TestFiles.Photo);
             using (frmMain form = Ui.Open())
+            {
+                form.chkRecompressImages.Checked = form.chkColorDetection.Checked = form.chkDownscaleImages.Checked = imageOptions;
                 Ui.Run(form, src, dst);
+            }
 
             using (PdfDocument doc = TestFiles.Open(Path.Combine(dst, "scan.pdf")))
             {
@@ -195,8 +200,10 @@ namespace pdfReducer.Tests
             }
         }
 
-        [Fact]
-        public void Mrc_RebuildsASingleScanPageFromItsImage()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Mrc_RebuildsASingleScanPageFromItsImageAndReleasesIt(bool imageOptions)
         {
             string src = TestFiles.NewFolder(), dst = TestFiles.NewFolder();
             using (PdfDocument doc = new PdfDocument())
@@ -206,12 +213,15 @@ namespace pdfReducer.Tests
                     TestFiles.Image(doc, 300, 300, false, TestFiles.Photo)).Elements["/Marker"] = new PdfString("two images");
                 doc.Save(Path.Combine(src, "scan.pdf"));
             }
+            int liveImages = TestFiles.LiveImages();
             using (frmMain form = Ui.Open())
             {
                 form.chkMRC.Checked = true;
+                form.chkRecompressImages.Checked = form.chkColorDetection.Checked = form.chkDownscaleImages.Checked = imageOptions;
                 Ui.Run(form, src, dst);
                 Assert.Empty(form.lstErrors.Items);
             }
+            Assert.Equal(liveImages, TestFiles.LiveImages());
             using (PdfDocument doc = TestFiles.Open(Path.Combine(dst, "scan.pdf")))
             {
                 Assert.Equal(2, doc.PageCount);

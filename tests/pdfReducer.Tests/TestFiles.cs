@@ -151,6 +151,13 @@ namespace pdfReducer.Tests
             return path;
         }
 
+        // The image handles that the imaging stand-in still holds.
+        public static int LiveImages()
+        {
+            return ((System.Collections.ICollection)typeof(GdPicture12.GdPictureImaging).Assembly.GetType("GdPicture12.ImageStore")
+                .GetField("_table", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Count;
+        }
+
         public static string[] Items(ListBox list)
         {
             return list.Items.Cast<object>().Select(o => o.ToString()).ToArray();
@@ -164,6 +171,7 @@ namespace pdfReducer.Tests
         public static frmMain Open()
         {
             Configuration.checkForUpdates = false;
+            Configuration.recompressImages = Configuration.enableColorDetection = Configuration.downscaleImages = true;
             Configuration.enableMRC = Configuration.fastWebView = Configuration.proEval = false;
             Configuration.removeAnnotations = Configuration.removeFormFields = Configuration.removeBookmarks = Configuration.removeEmbeddedFiles = false;
             Configuration.outputFormat = PdfUtilities.PdfVersion.PdfVersionRetainExisting;
