@@ -58,21 +58,21 @@ namespace pdfReducer
             resources.ApplyResources(this.btnNotNow, "btnNotNow");
             this.btnNotNow.Name = "btnNotNow";
             this.btnNotNow.UseVisualStyleBackColor = true;
-            this.btnNotNow.Click += new System.EventHandler(this.Button2_Click);
+            this.btnNotNow.Click += new System.EventHandler(this.btnNotNow_Click);
             // 
             // btnGoToDownloadPage
             // 
             resources.ApplyResources(this.btnGoToDownloadPage, "btnGoToDownloadPage");
             this.btnGoToDownloadPage.Name = "btnGoToDownloadPage";
             this.btnGoToDownloadPage.UseVisualStyleBackColor = true;
-            this.btnGoToDownloadPage.Click += new System.EventHandler(this.Button1_Click);
+            this.btnGoToDownloadPage.Click += new System.EventHandler(this.btnGoToDownloadPage_Click);
             // 
             // chkAutoCheckVersion
             // 
             resources.ApplyResources(this.chkAutoCheckVersion, "chkAutoCheckVersion");
             this.chkAutoCheckVersion.Name = "chkAutoCheckVersion";
             this.chkAutoCheckVersion.UseVisualStyleBackColor = true;
-            this.chkAutoCheckVersion.CheckedChanged += new System.EventHandler(this.chkAskVer_CheckedChanged);
+            this.chkAutoCheckVersion.CheckedChanged += new System.EventHandler(this.chkAutoCheckVersion_CheckedChanged);
             // 
             // btnUpdateNow
             // 

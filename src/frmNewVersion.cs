@@ -30,12 +30,12 @@ namespace pdfReducer
             chkAutoCheckVersion.Checked = Configuration.checkForUpdates;
         }
 
-        private void Button2_Click(object sender, EventArgs e)
+        private void btnNotNow_Click(object sender, EventArgs e)
         {
             Close();
         }
 
-        private void Button1_Click(object sender, EventArgs e)
+        private void btnGoToDownloadPage_Click(object sender, EventArgs e)
         {
             System.Diagnostics.Process.Start("http://pdfreducer.ralverio.com/download/");
             Close();
@@ -46,7 +46,7 @@ namespace pdfReducer
             System.Diagnostics.Process.Start("http://pdfreducer.ralverio.com/history/");
         }
 
-        private void chkAskVer_CheckedChanged(object sender, EventArgs e)
+        private void chkAutoCheckVersion_CheckedChanged(object sender, EventArgs e)
         {
             Configuration.checkForUpdates = chkAutoCheckVersion.Checked;
             Settings.Default.CheckForUpdates = Configuration.checkForUpdates;
