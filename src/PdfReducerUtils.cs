@@ -13,9 +13,7 @@ namespace pdfReducer
     {
         public static bool checkEmail(string email)
         {
-            String expresion;
-            expresion = @"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
-            return Regex.IsMatch(email, expresion);
+            return Regex.IsMatch(email, @"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$");
         }
 
         public static string UrlEncode(string text)

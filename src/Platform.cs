@@ -95,7 +95,7 @@ namespace pdfReducer
               ratioGain = (float)Math.Sqrt((double)numberOfPixel / JPX_HD_SCALE_MIN_PIX);
           else
             ratioGain = 1;
-            return (int)Math.Min(Math.Max(1, (float)ratio * ratioGain),512);
+            return (int)Math.Min(Math.Max(1, ratio * ratioGain),512);
           }
           else
           {
@@ -124,7 +124,7 @@ namespace pdfReducer
             {
                 if (gdpictureImaging.GetBitDepth(imageID) >= 24) // draw a watermark on color images only
                 {
-                    float fontSize = (float)Math.Max(((width / gdpictureImaging.GetVerticalResolution(imageID)) * 96 / 50), 1);
+                    float fontSize = Math.Max(((width / gdpictureImaging.GetVerticalResolution(imageID)) * 96 / 50), 1);
                     gdpictureImaging.DrawTextBox(imageID, "PDF Reducer Demo", 0, 0, width, height, fontSize, TextAlignment.TextAlignmentCenter, FontStyle.FontStyleBold, System.Drawing.Color.Red, "Arial", false, true);
                 }
             }

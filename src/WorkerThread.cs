@@ -804,7 +804,7 @@ namespace pdfReducer
 
                                         // Save document
                                         FileInfo fi = new FileInfo(path);
-                                        Boolean sameInPout = false;
+                                        Boolean sameInOut = false;
                                         string origFile = destPath;
 
                                         inSize = fi.Length;
@@ -813,8 +813,8 @@ namespace pdfReducer
                                         // the source while saving.
                                         if (File.Exists(destPath))
                                         {
-                                            sameInPout = PdfReducerUtils.samePath(path, destPath);
-                                            if (sameInPout)
+                                            sameInOut = PdfReducerUtils.samePath(path, destPath);
+                                            if (sameInOut)
                                             {
                                                 // We can not overwrite it at this time as it is reused like a source file for the output PDF
                                                 // As we will copy it to the output location at the end, we process in a temp file for now.
@@ -893,7 +893,7 @@ namespace pdfReducer
                                           // For in-place runs the temp result replaces the
                                           // original only at the end, so a failed save leaves the
                                           // source intact.
-                                          if (sameInPout)
+                                          if (sameInOut)
                                           {
                                               try
                                               {
@@ -936,11 +936,11 @@ namespace pdfReducer
 
                     // Note: Do not use the method Save document as it also adds images from the annotations, links, rendering the document bigger (it's a feature not a bug... )         
 
-                    double outputratio = Math.Round(inSize > 0 ? ((double)outSize / (double)inSize) * 100.0 : 100.0, 2);
+                    double outputratio = Math.Round(inSize > 0 ? ((double)outSize / inSize) * 100.0 : 100.0, 2);
                     // When rounding to 2 places gives exactly 100, 4 places are used. Example:
                     // 999,990 out of 1,000,000 bytes gives 99.999, which would show as 100.
                     if (outputratio == 100.0)
-                        outputratio = Math.Round(inSize > 0 ? ((double)outSize / (double)inSize) * 100.0 : 100.0, 4);
+                        outputratio = Math.Round(inSize > 0 ? ((double)outSize / inSize) * 100.0 : 100.0, 4);
                     NotifyStatus("Done - " + destPath + " (" + outputratio + "% of input)");
                   } while (false);
                 }
