@@ -13,7 +13,7 @@ using Xunit;
 
 namespace pdfReducer.Tests
 {
-    // One test a job of JOBS.md, through the main window as the program joins it.
+    // The program's jobs, each run through the main window as the program joins it.
     public class JobTests
     {
         [Fact]
